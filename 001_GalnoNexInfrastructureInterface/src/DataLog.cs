@@ -1,6 +1,7 @@
 using Microsoft.Practices.CompositeUI.Utility;
 using System;
 using System.Collections.Generic;
+using GalnoNex.Infrastructure.Interface.Measurement;
 
 namespace GalnoNex.Infrastructure.Interface
 {

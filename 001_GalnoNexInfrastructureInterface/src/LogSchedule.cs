@@ -101,7 +101,7 @@ namespace GalnoNex.Infrastructure.Interface
             // Only a one-time schedule sets dateModified.
             if (_repeat == SchedRepeat.None)
             {
-                _nextStart.Subtract(new TimeSpan(0, 10,0));
+                _nextStart = _nextStart.Subtract(new TimeSpan(0, 10,0));
                 dateModified = true;
             }
             else if (_repeat == SchedRepeat.Daily)

@@ -64,6 +64,12 @@ namespace GalnoNex.ScriptingModule
         public string LogName
         { get { return _LogName; } set { _LogName = value; } }
 
+        /// <summary>
+        /// A script needs no device connection, so it is always online.
+        /// </summary>
+        public bool IsOnline
+        { get { return true; } }
+
         //Produce script based on command list
         public void CompileCommands()
         {

@@ -87,10 +87,11 @@ namespace GalnoNex.ScriptingModule
                     s.AddBuildInObject(typeof(System.Threading.Thread));
                     s.AddBuildInObject(typeof(System.Windows.Forms.Application));
                     // These fields must be set before Start, because the worker thread reads them
-                    // as soon as it runs.
+                    // as soon as it runs. Cancel is cleared so a run after a stop goes on.
                     holder.s = s;
                     holder.commands = funcs + toRun;
                     holder.exiting = false;
+                    Info.Cancel = false;
                     t.Start();
 
                 }

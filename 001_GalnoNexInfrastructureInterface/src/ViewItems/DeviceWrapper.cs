@@ -133,7 +133,7 @@ namespace GalnoNex.Infrastructure.Interface.ViewItems
         /// Lists only the quantities the device measures, in the order pressure, volumetric flow,
         /// mass flow. It is empty when no device is attached.
         /// </summary>
-        public List<MeasurementType> CloseLoopParameters => new List<MeasurementType>(InternalDevice == null ? new MeasurementType?[] { } : new[]
+        public List<MeasurementType> CloseLoopParameters => new List<MeasurementType>(InternalDevice == null ? new MeasurementType[] { } : new[]
         {
             InternalDevice.HasPressure ? MeasurementType.Pressure : (MeasurementType?)null,
             InternalDevice.HasVolumetricFlow ? MeasurementType.VolumetricFlow : (MeasurementType?)null,

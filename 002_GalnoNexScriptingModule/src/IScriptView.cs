@@ -1,0 +1,10 @@
+namespace GalnoNex.ScriptingModule
+{
+    public interface IScriptView
+    {
+    }
+
+    public interface INewScriptView
+    {
+    }
+}
