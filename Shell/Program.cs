@@ -17,7 +17,7 @@ namespace GalnoNex.Shell
         public static void Main()
         {
             Application.EnableVisualStyles();
-            Form mainForm = new Form { Text = "GalnoNex", Size = new Size(900, 600) };
+            Form mainForm = new Form { Text = "GalnoNex", ClientSize = new Size(900, 600) };
             Start(mainForm);
             Application.Run(mainForm);
         }

@@ -45,11 +45,7 @@ namespace GalnoNex.Infrastructure.Interface
             _list.BringToFront();
         }
 
-        public int SelectedIndex
-        {
-            get { return _list.SelectedIndex; }
-            set { _list.SelectedIndex = value; }
-        }
+        public int SelectedIndex => _list.SelectedIndex;
 
         public void AddItem(IListBoxItem item)
         {

@@ -151,8 +151,8 @@ namespace GalnoNex.ScriptingModule
 
         private void AddRow(int y, string label, Control field, int width)
         {
-            Controls.Add(new Label { Text = label, Location = new Point(8, y + 3), AutoSize = true });
             Place(field, 150, y, width);
+            Controls.Add(new Label { Text = label, Location = new Point(8, y + 3), Width = 140 });
         }
 
         private Button NewButton(string text, EventHandler click)

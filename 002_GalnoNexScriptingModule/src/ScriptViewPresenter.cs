@@ -71,6 +71,7 @@ namespace GalnoNex.ScriptingModule
                         else
                             sw = new StreamWriter(logname, true);
                         s.AddObject("Log", sw);
+                        holder.log = sw;
                     }
                     List<IDevice> cond = (List<IDevice>)WorkItem.RootWorkItem.State["Devices"];
                     foreach (IDevice item in cond)
@@ -181,6 +182,7 @@ namespace GalnoNex.ScriptingModule
         public ScriptDotNet.Script s;
         public String commands = "";
         public bool exiting = false;
+        public StreamWriter log;
         /// <summary>
         /// Exceptions from the script, including the abort raised by StopScript, end the thread
         /// without being reported.
@@ -196,6 +198,10 @@ namespace GalnoNex.ScriptingModule
             }
             finally
             {
+                // A stopped script never reaches its Log.Close, so the log is closed here and the
+                // next run can open it again.
+                if (log != null)
+                    log.Close();
             }
         }
 

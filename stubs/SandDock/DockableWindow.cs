@@ -46,7 +46,7 @@ namespace TD.SandDock
     public class DockableWindow : UserControl
     {
         private const int TabSize = 24;
-        private const int OpenSize = 220;
+        private const int OpenSize = 280;
         private readonly Button _tab = new Button { FlatStyle = FlatStyle.Flat, Width = TabSize, Height = TabSize };
         private readonly Label _caption = new Label { Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleLeft };
 
@@ -56,7 +56,7 @@ namespace TD.SandDock
         {
             LayoutSystem = new ControlLayoutSystem(this);
             Panel title = new Panel { Dock = DockStyle.Top, Height = 20, BackColor = SystemColors.ActiveCaption };
-            Button close = new Button { Text = "x", Dock = DockStyle.Right, Width = 20, FlatStyle = FlatStyle.Flat };
+            Button close = new Button { Text = "x", Dock = DockStyle.Right, Width = 20, FlatStyle = FlatStyle.Flat, BackColor = SystemColors.Control };
             close.Click += (sender, e) => Close();
             title.Controls.Add(_caption);
             title.Controls.Add(close);
