@@ -114,7 +114,6 @@ namespace GalnoNex.Infrastructure.Interface.DataProviders
             this._port.StopBits = StopBits.One;
             this._port.Handshake = Handshake.None;
             this._port.NewLine = "\r";
-            this._port.ReceivedBytesThreshold = 1;
             this._port.ReadTimeout = 250;
 
             this._port.DataReceived += new SerialDataReceivedEventHandler(_port_DataReceived);
@@ -163,7 +162,6 @@ namespace GalnoNex.Infrastructure.Interface.DataProviders
             this._port.StopBits = StopBits;
             this._port.Handshake = Handshake;
             this._port.NewLine = "\r";
-            this._port.ReceivedBytesThreshold = 1;
             
             this._port.DataReceived += new SerialDataReceivedEventHandler(_port_DataReceived);
 
@@ -371,7 +369,7 @@ namespace GalnoNex.Infrastructure.Interface.DataProviders
                 // transaction traffic too.
                 while (!sPortResponse.Contains("\r"))
                 {
-                    string temp = this._port.ReadExisting();
+                    string temp = this._port.BytesToRead > 0 ? this._port.ReadExisting() : "";
                     sPortResponse = sPortResponse + temp;
                     Thread.Sleep(1);
                     if (DataReceived != null) DataReceived(this,new DataEventArgs<string>(temp));
@@ -503,7 +501,6 @@ namespace GalnoNex.Infrastructure.Interface.DataProviders
             _port.StopBits = StopBits.One;
             _port.Handshake = Handshake.None;
             _port.NewLine = "\r";
-            _port.ReceivedBytesThreshold = 1;
             _port.ReadTimeout = 250;
 
             _port.DataReceived += new SerialDataReceivedEventHandler(_port_DataReceived);

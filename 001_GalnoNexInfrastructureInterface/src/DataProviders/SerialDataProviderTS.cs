@@ -102,7 +102,6 @@ namespace GalnoNex.Infrastructure.Interface.DataProviders
             this._port.StopBits = StopBits.One;
             this._port.Handshake = Handshake.None;
             this._port.NewLine = "\r";
-            this._port.ReceivedBytesThreshold = 1;
             this._port.ReadTimeout = 250;
 
             // The handler is attached before Open, so data that arrives as soon as the port opens
@@ -156,7 +155,6 @@ namespace GalnoNex.Infrastructure.Interface.DataProviders
             this._port.NewLine = "\r";
             // This overload sets no ReadTimeout, so the SerialPort default applies here, unlike
             // the COM-number constructor.
-            this._port.ReceivedBytesThreshold = 1;
 
             this._port.DataReceived += new SerialDataReceivedEventHandler(_port_DataReceived);
 
@@ -393,7 +391,7 @@ namespace GalnoNex.Infrastructure.Interface.DataProviders
                 do
                     {
                         Thread.Sleep(10);
-                        string temp = _port.ReadExisting();
+                        string temp = _port.BytesToRead > 0 ? _port.ReadExisting() : "";
                         sPortResponse = sPortResponse + temp;
                         
                         if (string.IsNullOrEmpty(temp)) count++;
@@ -531,7 +529,6 @@ namespace GalnoNex.Infrastructure.Interface.DataProviders
                 _port.StopBits = StopBits.One;
                 _port.Handshake = Handshake.None;
                 _port.NewLine = "\r";
-                _port.ReceivedBytesThreshold = 1;
                 _port.ReadTimeout = 250;
 
                 _port.DataReceived += new SerialDataReceivedEventHandler(_port_DataReceived);
