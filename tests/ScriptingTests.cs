@@ -107,13 +107,13 @@ namespace GalnoNex.Tests
 
                 presenter.RunScript(presenter.GetCode(), output);
                 PumpUntil(() => Text(output).Contains("Script finished"));
+                PumpUntil(() => LogLines(log) == 3);
                 Assert.Equal("Starting script loop 0\nRunning Set Set Point\nRunning Poll and Log\nStarting script loop 1\nRunning Set Set Point\nRunning Poll and Log\nScript finished\n", Text(output));
                 presenter.RunScript(presenter.GetCode(), output);
-                PumpUntil(() => Text(output).Split('\n').Count(line => line == "Script finished") == 2);
+                PumpUntil(() => Text(output).Split('\n').Count(line => line == "Script finished") == 2 && LogLines(log) == 5);
 
                 string[] lines = File.ReadAllLines(log);
                 Assert.Equal("Identifier,Pressure,Temperature,Volume,Mass,Set Point,Total,Gas,Date,Time", lines[0]);
-                Assert.Equal(5, lines.Length);
                 Assert.All(lines.Skip(1), line => Assert.StartsWith("A@3,14.75,25.00,5.00,", line));
 
                 script.Loops = 0;
@@ -125,12 +125,24 @@ namespace GalnoNex.Tests
 
                 output.Clear();
                 presenter.RunScript(presenter.GetCode(), output);
-                PumpUntil(() => Text(output).Contains("Running Poll and Log"));
+                PumpUntil(() => Text(output).Split('\n').Count(line => line == "Starting script") == 2);
                 presenter.StopScript(ref output);
                 Assert.StartsWith("Starting script\n", Text(output));
                 Assert.True(File.ReadAllLines(log).Length > 5);
             }
             File.Delete(log);
+        }
+
+        private static int LogLines(string log)
+        {
+            try
+            {
+                return File.ReadAllLines(log).Length;
+            }
+            catch (IOException)
+            {
+                return 0;
+            }
         }
 
         private static string Text(RichTextBox output) => output.Text.Replace("\r", "");

@@ -158,8 +158,9 @@ namespace GalnoNex.Tests
                 Assert.Equal(SerialDataStatus.Corrupt, provider.ErrorStatus);
                 answer.Wait();
 
-                ManualResetEventSlim stop = new ManualResetEventSlim();
-                Task stream = Task.Run(() => { while (!stop.Wait(2)) Write("9"); });
+                ManualResetEventSlim stop = new ManualResetEventSlim(), started = new ManualResetEventSlim();
+                Task stream = Task.Run(() => { while (!stop.Wait(2)) { Write("9"); started.Set(); } });
+                Assert.True(started.Wait(3000));
                 Assert.Throws<Exception>(() => provider.TransactData("R\r", 1000, true));
                 Assert.Equal(SerialDataStatus.Streaming, provider.ErrorStatus);
                 stop.Set();

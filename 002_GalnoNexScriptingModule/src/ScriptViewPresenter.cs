@@ -189,6 +189,7 @@ namespace GalnoNex.ScriptingModule
         /// </summary>
         public void RunScript()
         {
+            StreamWriter runLog = log;
             try
             {
                 s.Execute();
@@ -198,10 +199,10 @@ namespace GalnoNex.ScriptingModule
             }
             finally
             {
-                // A stopped script never reaches its Log.Close, so the log is closed here and the
-                // next run can open it again.
-                if (log != null)
-                    log.Close();
+                // A stopped script never reaches its Log.Close, so this run's log is closed here
+                // and the next run can open it again.
+                if (runLog != null)
+                    runLog.Close();
             }
         }
 
