@@ -56,7 +56,7 @@ namespace TD.SandDock
         {
             LayoutSystem = new ControlLayoutSystem(this);
             Panel title = new Panel { Dock = DockStyle.Top, Height = 20, BackColor = SystemColors.ActiveCaption };
-            Button close = new Button { Text = "x", Dock = DockStyle.Right, Width = 20, FlatStyle = FlatStyle.Flat, BackColor = SystemColors.Control };
+            Label close = new Label { Text = "x", Dock = DockStyle.Right, Width = 20, TextAlign = ContentAlignment.MiddleCenter, BackColor = SystemColors.Control };
             close.Click += (sender, e) => Close();
             title.Controls.Add(_caption);
             title.Controls.Add(close);
