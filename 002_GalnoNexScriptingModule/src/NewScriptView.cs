@@ -52,12 +52,12 @@ namespace GalnoNex.ScriptingModule
             Place(_method, 210, 144, 130);
             Place(_parameters, 346, 144, 80);
             Place(_commandList, 8, 172, 418, 130);
-            Place(NewButton("Add", AddCommand), 432, 143, 60);
-            Place(NewButton("Remove", RemoveCommand), 432, 172, 60);
+            Place(ScriptView.NewButton("Add", AddCommand), 432, 143, 60);
+            Place(ScriptView.NewButton("Remove", RemoveCommand), 432, 172, 60);
             Controls.Add(new Label { Text = "Code, for a script without commands", Location = new Point(8, 310), AutoSize = true });
             Place(_code, 8, 330, 484, 130);
-            Place(NewButton("Save", (sender, e) => Save()), 336, 468, 75);
-            Place(NewButton("Cancel", (sender, e) => _presenter.OnCloseView()), 417, 468, 75);
+            Place(ScriptView.NewButton("Save", (sender, e) => Save()), 336, 468, 75);
+            Place(ScriptView.NewButton("Cancel", (sender, e) => _presenter.OnCloseView()), 417, 468, 75);
             _device.SelectedIndexChanged += (sender, e) => ListMethods();
         }
 
@@ -94,7 +94,7 @@ namespace GalnoNex.ScriptingModule
             foreach (MethodInfo method in ((IDevice)_device.SelectedItem).ScriptableMethods)
             {
                 _methods.Add(method);
-                _method.Items.Add(DisplayName(method));
+                _method.Items.Add(MethodAttribute(method).DisplayName);
             }
             if (_method.Items.Count > 0)
                 _method.SelectedIndex = 0;
@@ -111,7 +111,7 @@ namespace GalnoNex.ScriptingModule
                 TargetDeviceIdentifier = ((IDevice)_device.SelectedItem).WorkItemIdentifier,
                 MethodName = method.Name,
                 ParameterString = _parameters.Text,
-                MethodAttribute = (ScriptableMethodAttribute)method.GetCustomAttributes(typeof(ScriptableMethodAttribute), false)[0]
+                MethodAttribute = MethodAttribute(method)
             });
             ListCommands();
         }
@@ -144,22 +144,15 @@ namespace GalnoNex.ScriptingModule
             _presenter.SaveScript(script, ParentForm);
         }
 
-        private static string DisplayName(MethodInfo method)
+        private static ScriptableMethodAttribute MethodAttribute(MethodInfo method)
         {
-            return ((ScriptableMethodAttribute)method.GetCustomAttributes(typeof(ScriptableMethodAttribute), false)[0]).DisplayName;
+            return (ScriptableMethodAttribute)method.GetCustomAttributes(typeof(ScriptableMethodAttribute), false)[0];
         }
 
         private void AddRow(int y, string label, Control field, int width)
         {
             Place(field, 150, y, width);
             Controls.Add(new Label { Text = label, Location = new Point(8, y + 3), Width = 140 });
-        }
-
-        private Button NewButton(string text, EventHandler click)
-        {
-            Button button = new Button { Text = text };
-            button.Click += click;
-            return button;
         }
 
         private void Place(Control control, int x, int y, int width, int height = 0)

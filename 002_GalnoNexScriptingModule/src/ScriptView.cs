@@ -49,7 +49,7 @@ namespace GalnoNex.ScriptingModule
             _presenter.OnViewReady();
         }
 
-        private static Button NewButton(string text, EventHandler click)
+        internal static Button NewButton(string text, EventHandler click)
         {
             Button button = new Button { Text = text };
             button.Click += click;
