@@ -52,7 +52,7 @@ namespace GalnoNex.Shell
         /// </summary>
         private class DockingSite : IUIElementAdapter
         {
-            private readonly Form _form;
+            private Form _form;
 
             public DockingSite(Form form)
             {

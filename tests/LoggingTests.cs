@@ -42,7 +42,7 @@ namespace GalnoNex.Tests
             Assert.StartsWith(fields, Assert.Single(lines));
             Assert.Matches(@"^[^|]+\|\d\d:\d\d:\d\d\.\d\d$", lines[0].Substring(fields.Length));
             Assert.Empty(alarms);
-            Assert.Equal(" Mass Flow, Pressure", holder.ParamaeterListString());
+            Assert.Equal("Mass Flow, Pressure", holder.ParamaeterListString());
 
             holder.BindAlarm();
             dev.Poll();

@@ -43,9 +43,11 @@ namespace GalnoNex.Tests
             Assert.Equal(new List<double> { 10, 2 }, raised);
 
             MeasurementParameter gas = new MeasurementParameter(ParameterType.Gas, "Gas", "", "", 0, 0) { HighAlarmValue = new Alarm { value = 1 } };
+            Assert.Equal(AlarmType.None, gas.AlarmType);
             gas.Alarm += (sender, e) => raised.Add(-1);
             gas.CurrentValue = "5";
             Assert.Equal(2, raised.Count);
+            Assert.Equal(AlarmType.None, gas.AlarmType);
         }
 
         [Fact]

@@ -12,7 +12,7 @@ namespace GalnoNex.Infrastructure.Interface
     /// </summary>
     public class ListDockableWindow : DockableWindow
     {
-        private readonly ListBox _list = new ListBox
+        private ListBox _list = new ListBox
         {
             Dock = DockStyle.Fill,
             DrawMode = DrawMode.OwnerDrawFixed,
@@ -59,8 +59,8 @@ namespace GalnoNex.Infrastructure.Interface
 
         private void OnSelected(EventHandler<DataEventArgs<IListBoxItem>> handler)
         {
-            if (_list.SelectedItem is IListBoxItem item)
-                handler?.Invoke(this, new DataEventArgs<IListBoxItem>(item));
+            if (_list.SelectedItem is IListBoxItem)
+                handler?.Invoke(this, new DataEventArgs<IListBoxItem>((IListBoxItem)_list.SelectedItem));
         }
     }
 }

@@ -122,9 +122,8 @@ namespace GalnoNex.Infrastructure.Interface
                 s += ", " + ParameterTypeList.GetDescription(t);
             }
 
-            // Substring(1) drops only the leading comma, so types X and Y give " X, Y" with a
-            // leading space. An empty p gives "".
-            return s.Length > 0 ? s.Substring(1) : s;
+            // Substring(2) drops the leading ", ", so types X and Y give "X, Y". An empty p gives "".
+            return s.Length > 0 ? s.Substring(2) : s;
         }
 
         public override string ToString()

@@ -16,18 +16,18 @@ namespace GalnoNex.ScriptingModule
     public class NewScriptView : UserControl, INewScriptView, ISmartPartInfoProvider
     {
         private NewScriptViewPresenter _presenter;
-        private readonly TextBox _name = new TextBox();
-        private readonly NumericUpDown _loops = new NumericUpDown { Maximum = 1000000 };
-        private readonly NumericUpDown _loopWait = new NumericUpDown { Maximum = 1000000, DecimalPlaces = 1 };
-        private readonly TextBox _logName = new TextBox();
-        private readonly NumericUpDown _time = new NumericUpDown { Maximum = 1000000, DecimalPlaces = 2 };
-        private readonly ComboBox _device = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, DisplayMember = "Name" };
-        private readonly ComboBox _method = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList };
-        private readonly TextBox _parameters = new TextBox();
-        private readonly ListBox _commandList = new ListBox { IntegralHeight = false };
-        private readonly TextBox _code = new TextBox { Multiline = true, ScrollBars = ScrollBars.Both, AcceptsReturn = true };
-        private readonly List<MethodInfo> _methods = new List<MethodInfo>();
-        private readonly ScriptCommandList _commands = new ScriptCommandList();
+        private TextBox _name = new TextBox();
+        private NumericUpDown _loops = new NumericUpDown { Maximum = 1000000 };
+        private NumericUpDown _loopWait = new NumericUpDown { Maximum = 1000000, DecimalPlaces = 1 };
+        private TextBox _logName = new TextBox();
+        private NumericUpDown _time = new NumericUpDown { Maximum = 1000000, DecimalPlaces = 2 };
+        private ComboBox _device = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, DisplayMember = "Name" };
+        private ComboBox _method = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList };
+        private TextBox _parameters = new TextBox();
+        private ListBox _commandList = new ListBox { IntegralHeight = false };
+        private TextBox _code = new TextBox { Multiline = true, ScrollBars = ScrollBars.Both, AcceptsReturn = true };
+        private List<MethodInfo> _methods = new List<MethodInfo>();
+        private ScriptCommandList _commands = new ScriptCommandList();
 
         [CreateNew]
         public NewScriptViewPresenter Presenter

@@ -11,7 +11,7 @@ namespace GalnoNex.ScriptingModule
     public class ScriptView : UserControl, IScriptView, ISmartPartInfoProvider
     {
         private ScriptViewPresenter _presenter;
-        private readonly TextBox _code = new TextBox { Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Both, Dock = DockStyle.Fill };
+        private TextBox _code = new TextBox { Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Both, Dock = DockStyle.Fill };
         private RichTextBox _output = new RichTextBox { ReadOnly = true, Dock = DockStyle.Fill };
 
         [CreateNew]

@@ -25,11 +25,9 @@ namespace Microsoft.Practices.CompositeUI.EventBroker
         public EventPublicationAttribute(string topic, PublicationScope scope)
         {
             Topic = topic;
-            Scope = scope;
         }
 
         public string Topic { get; }
-        public PublicationScope Scope { get; }
     }
 
     [AttributeUsage(AttributeTargets.Method)]

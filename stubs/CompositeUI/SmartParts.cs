@@ -104,14 +104,8 @@ namespace Microsoft.Practices.CompositeUI.WinForms
 
         public void Show(object smartPart)
         {
-            if (_windows.TryGetValue(smartPart, out Form open))
-            {
-                open.Activate();
-                return;
-            }
             Control control = (Control)smartPart;
-            WindowSmartPartInfo info = (smartPart as ISmartPartInfoProvider)?.GetSmartPartInfo(typeof(WindowSmartPartInfo)) as WindowSmartPartInfo
-                ?? new WindowSmartPartInfo { Width = control.Width, Height = control.Height, Title = control.Text };
+            WindowSmartPartInfo info = (WindowSmartPartInfo)((ISmartPartInfoProvider)smartPart).GetSmartPartInfo(typeof(WindowSmartPartInfo));
             Form window = new Form { Text = info.Title, ClientSize = new Size(info.Width, info.Height), ShowInTaskbar = false };
             if (info.Icon != null)
                 window.Icon = info.Icon;

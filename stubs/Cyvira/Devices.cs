@@ -25,8 +25,7 @@ namespace Cyvira.Devices.Common
 {
     public enum PIDType
     {
-        PD,
-        PD2I
+        PD
     }
 
     public class Gas

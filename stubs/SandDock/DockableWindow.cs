@@ -10,16 +10,13 @@ namespace TD.SandDock
 {
     public enum DockControlCloseAction
     {
-        HideOnly,
-        Dispose
+        HideOnly
     }
 
     public enum ContainerDockLocation
     {
         Left,
-        Right,
-        Top,
-        Bottom
+        Right
     }
 
     public class ControlLayoutSystem
@@ -89,10 +86,8 @@ namespace TD.SandDock
         /// </summary>
         public void OpenDocked(ContainerDockLocation location)
         {
-            Dock = location == ContainerDockLocation.Left ? DockStyle.Left : location == ContainerDockLocation.Right ? DockStyle.Right
-                : location == ContainerDockLocation.Top ? DockStyle.Top : DockStyle.Bottom;
-            _tab.Dock = location == ContainerDockLocation.Left ? DockStyle.Right : location == ContainerDockLocation.Right ? DockStyle.Left
-                : location == ContainerDockLocation.Top ? DockStyle.Bottom : DockStyle.Top;
+            Dock = location == ContainerDockLocation.Left ? DockStyle.Left : DockStyle.Right;
+            _tab.Dock = location == ContainerDockLocation.Left ? DockStyle.Right : DockStyle.Left;
             Open();
         }
 
@@ -104,7 +99,7 @@ namespace TD.SandDock
         }
 
         /// <summary>
-        /// Raises Closing; unless a handler cancels, hides the window (HideOnly) or disposes it.
+        /// Raises Closing; unless a handler cancels, hides the window.
         /// </summary>
         public void Close()
         {
@@ -114,17 +109,11 @@ namespace TD.SandDock
                 return;
             IsDocked = false;
             Visible = false;
-            if (CloseAction == DockControlCloseAction.Dispose)
-                Dispose();
         }
 
         internal void UpdateSize()
         {
-            int size = LayoutSystem.Collapsed ? TabSize : OpenSize;
-            if (Dock == DockStyle.Left || Dock == DockStyle.Right)
-                Width = size;
-            else
-                Height = size;
+            Width = LayoutSystem.Collapsed ? TabSize : OpenSize;
             foreach (Control child in Controls)
                 child.Visible = child == _tab || !LayoutSystem.Collapsed;
         }

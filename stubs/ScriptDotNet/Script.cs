@@ -38,10 +38,9 @@ namespace ScriptDotNet
                 engine.SetValue(name, reference.Get(name));
         }
 
-        /// <summary>Runs the code; returns the completion value as a CLR object, or null.</summary>
-        public object Execute()
+        public void Execute()
         {
-            return engine.Evaluate(program).ToObject();
+            engine.Execute(program);
         }
     }
 }

@@ -30,8 +30,6 @@ int ioctl(int fd, unsigned long request, ...)
 	switch (request) {
 	case TIOCMGET: *(int *)arg = modem_bits; break;
 	case TIOCMSET: modem_bits = *(int *)arg; break;
-	case TIOCMBIS: modem_bits |= *(int *)arg; break;
-	case TIOCMBIC: modem_bits &= ~*(int *)arg; break;
 	default: return rc;
 	}
 	errno = saved;

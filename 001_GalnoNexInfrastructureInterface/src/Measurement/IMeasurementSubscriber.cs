@@ -33,7 +33,7 @@ namespace GalnoNex.Infrastructure.Interface.Measurement
     public enum AlarmType
     {
         /// <summary>
-        /// None is last, so default(AlarmType) and an uninitialized field read as High, not None.
+        /// None is last, so default(AlarmType) reads as High; a field that means no alarm starts at None.
         /// </summary>
         High,
         Low,

@@ -29,7 +29,7 @@ namespace GalnoNex.Infrastructure.Interface.Measurement
         double _originalScale;
         string _expression = string.Empty;
         int _decimals;
-        AlarmType _atype;
+        AlarmType _atype = AlarmType.None;
         #endregion
         #region properties
 
