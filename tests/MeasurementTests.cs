@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Threading;
 using GalnoNex.Infrastructure.Interface.Measurement;
 using Xunit;
 
@@ -23,6 +25,18 @@ namespace GalnoNex.Tests
 
             flow.CurrentValue = "n/a";
             Assert.Equal("n/a", flow.CurrentValue);
+
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                flow.CurrentValue = "0,5";
+                Assert.Equal("500,00", flow.CurrentValue);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]

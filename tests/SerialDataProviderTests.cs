@@ -93,19 +93,64 @@ namespace GalnoNex.Tests
             return provider;
         }
 
+        /// <summary>
+        /// The line settings of the providers' end, as stty reads them. A pty keeps the speed but
+        /// not the parity or data bits.
+        /// </summary>
+        private static string LineSettings()
+        {
+            Process stty = Process.Start(new ProcessStartInfo("stty", "-F COM21") { UseShellExecute = false, RedirectStandardOutput = true });
+            string settings = stty.StandardOutput.ReadToEnd();
+            stty.WaitForExit();
+            return settings;
+        }
+
+        /// <summary>
+        /// A device that keeps sending "9" every few milliseconds while during runs. It is a process
+        /// of its own, so no pause of this one leaves a gap in the stream.
+        /// </summary>
+        private static void WhileStreaming(Action during)
+        {
+            Process stream = Process.Start(new ProcessStartInfo("sh", "-c 'while :; do printf 9; sleep 0.002; done > COM22'") { UseShellExecute = false });
+            Thread.Sleep(200);
+            try
+            {
+                during();
+            }
+            finally
+            {
+                stream.Kill();
+                stream.WaitForExit();
+            }
+        }
+
         [Fact]
-        public void ConstructorsOpenThePortWithFourReturnsAndValidateNeedsItClosed()
+        public void ConstructorsOpenThePortWithFourReturnsAndValidateWritesOpenOrClosed()
         {
             Assert.False(SerialDataProvider.CheckPort("COM21"));
             using (SerialDataProvider provider = Open())
             {
-                Assert.False(provider.Validate());
+                Assert.True(provider.Validate());
+                Assert.Equal("\r", Read(1));
                 provider.Close();
                 Assert.True(provider.Validate());
                 Assert.Equal("\r", Read(1));
+                Task answer = Answer("V\r", 0, "1");
+                Assert.True(provider.Validate("V\r", 1000));
+                answer.Wait();
             }
-            using (new SerialDataProvider("COM21", 9600, 7, Parity.Even, StopBits.Two, Handshake.None))
+            using (SerialDataProvider provider = new SerialDataProvider("COM21", 9600, 8, Parity.None, StopBits.Two, Handshake.None))
+            {
                 Assert.Equal("\r\r\r\r", Read(4));
+                Task<bool> silent = Task.Run(() => provider.Validate("V\r", 200));
+                Assert.True(silent.Wait(3000), "Validate waited past its wait");
+                Assert.False(silent.Result);
+                Assert.Equal("V\r", Read(2));
+
+                provider.Reset();
+                Assert.Equal("\r\r\r\r", Read(4));
+                Assert.Contains("speed 9600 baud", LineSettings());
+            }
         }
 
         [Fact]
@@ -152,19 +197,15 @@ namespace GalnoNex.Tests
         {
             using (SerialDataProvider provider = Open())
             {
+                WhileStreaming(() => Assert.Throws<Exception>(() => provider.TransactData("R\r", 1000, true)));
+                Assert.Equal(SerialDataStatus.Streaming, provider.ErrorStatus);
+
+                // The transaction first discards what the stream left on the line.
                 Task answer = Answer("R\r", 0, "1\u00012\r");
                 Exception e = Assert.Throws<Exception>(() => provider.TransactData("R\r", 1000, true));
                 Assert.Equal("Data is corrupted.", e.Message);
                 Assert.Equal(SerialDataStatus.Corrupt, provider.ErrorStatus);
                 answer.Wait();
-
-                ManualResetEventSlim stop = new ManualResetEventSlim(), started = new ManualResetEventSlim();
-                Task stream = Task.Run(() => { while (!stop.Wait(2)) { Write("9"); started.Set(); } });
-                Assert.True(started.Wait(3000));
-                Assert.Throws<Exception>(() => provider.TransactData("R\r", 1000, true));
-                Assert.Equal(SerialDataStatus.Streaming, provider.ErrorStatus);
-                stop.Set();
-                stream.Wait();
             }
         }
 
@@ -188,13 +229,28 @@ namespace GalnoNex.Tests
         }
 
         [Fact]
-        public void CreateProviderGivesAThreadSafeProviderThatReadsUntilTheLineIsQuiet()
+        public void CreateProviderGivesAThreadSafeProviderThatReadsUntilTheLineIsQuietOrTheTimeout()
         {
             using (SerialDataProviderTS provider = Assert.IsType<SerialDataProviderTS>(DataProviderUtility.CreateProvider("COM21")))
             {
                 Assert.Equal("\r\r\r\r", Read(4));
+                WhileStreaming(() =>
+                {
+                    Task<string> streaming = Task.Run(() => provider.TransactData("R\r", 300));
+                    Assert.True(streaming.Wait(3000), "the transaction outlasted its timeout");
+                    Assert.StartsWith("9", streaming.Result);
+                });
+                Assert.Equal("R\r", Read(2));
+
+                // The transaction first discards what the stream left on the line.
                 Task answer = Answer("READ\r", 30, "FLOW 12.5\r", "PRES 3.1\r");
-                Assert.Equal("FLOW 12.5\rPRES 3.1\r", provider.TransactData("READ\r", 0));
+                Assert.Equal("FLOW 12.5\rPRES 3.1\r", provider.TransactData("READ\r", 1000));
+                answer.Wait();
+
+                Assert.True(provider.Validate());
+                Assert.Equal("\r", Read(1));
+                answer = Answer("V\r", 0, "1");
+                Assert.True(provider.Validate("V\r", 1000));
                 answer.Wait();
             }
             Exception e = Assert.Throws<Exception>(() => DataProviderUtility.CreateProvider("USB1"));
@@ -207,7 +263,7 @@ namespace GalnoNex.Tests
             using (SerialDataProviderTS provider = new SerialDataProviderTS(21))
             {
                 Assert.Equal("\r\r\r\r", Read(4));
-                Task<string> slow = Task.Run(() => provider.TransactData("SLOW\r", 0, false, 50));
+                Task<string> slow = Task.Run(() => provider.TransactData("SLOW\r", 3000, false, 50));
                 Assert.Equal("SLOW\r", Read(5));
 
                 Stopwatch clock = Stopwatch.StartNew();

@@ -239,12 +239,13 @@ namespace GalnoNex.Infrastructure.Interface.DataProviders
         {
             try
             {
-                // This does not lock, unlike the other Validate. Open throws if the constructor
-                // already opened the port, and this then returns false.
+                // This does not lock, unlike the other Validate. A port that the constructor
+                // already opened is used as it is and left open.
                 if (this._port == null) return false;
-                this._port.Open();
+                bool wasOpen = this._port.IsOpen;
+                if (!wasOpen) this._port.Open();
                 this._port.Write("\r");
-                this._port.Close();
+                if (!wasOpen) this._port.Close();
                 return true;
             }
             catch
@@ -263,12 +264,14 @@ namespace GalnoNex.Infrastructure.Interface.DataProviders
             try
             {
                 if (this._port == null) return false;
-                this._port.Open();
+                bool wasOpen = this._port.IsOpen;
+                if (!wasOpen) this._port.Open();
                 this._port.Write(toValidate);
                 char[] chars = new char[1];
+                this._port.ReadTimeout = wait;
                 this._port.Read(chars, 0, 1);
-                this._port.Close();
-                return false;
+                if (!wasOpen) this._port.Close();
+                return true;
             }
             catch
             {
@@ -286,12 +289,13 @@ namespace GalnoNex.Infrastructure.Interface.DataProviders
         {
             try
             {
-                // Errors are not thrown. They only set ErrorStatus to IOError, and success never
-                // resets it.
+                // Errors are not thrown. They only set ErrorStatus to IOError, and success resets
+                // it to NoError.
                 if (!this._port.IsOpen ) { this._port.Open(); }
                 
                 this._port.DiscardOutBuffer();
                 this._port.Write(_toWrite);
+                ErrorStatus = SerialDataStatus.NoError;
             }
             catch (Exception e)
             {
@@ -315,6 +319,7 @@ namespace GalnoNex.Infrastructure.Interface.DataProviders
                 byte[] temp = new byte[1];
                 temp[0] = _toWrite;
                 this._port.Write(temp,0,1);
+                ErrorStatus = SerialDataStatus.NoError;
             }
             catch (Exception e)
             {
@@ -362,7 +367,7 @@ namespace GalnoNex.Infrastructure.Interface.DataProviders
                 this._port.DiscardInBuffer();
                 this._port.Write(_toWrite);
 
-                int i=0;
+                int start = Environment.TickCount;
 
                 // The response is read until a carriage return arrives. Each poll is passed
                 // straight to DataReceived, including empty strings, so subscribers see the
@@ -373,11 +378,8 @@ namespace GalnoNex.Infrastructure.Interface.DataProviders
                     sPortResponse = sPortResponse + temp;
                     Thread.Sleep(1);
                     if (DataReceived != null) DataReceived(this,new DataEventArgs<string>(temp));
-                    i++;
-                    // The limit counts loop passes, not milliseconds. Sleep(1) often lasts longer
-                    // than 1 ms, so _timeOut 100 allows 201 passes, which can take far longer than
-                    // 100 ms.
-                    if (i > _timeOut*2)
+                    // The limit is _timeOut milliseconds since the command was written.
+                    if (Environment.TickCount - start > _timeOut)
                     {
                         // The handler is re-attached before the throw-or-return choice, so both
                         // timeout paths leave the listener active.
@@ -416,9 +418,11 @@ namespace GalnoNex.Infrastructure.Interface.DataProviders
             catch (Exception e)
             {
                 Trace.WriteLine("Exception@TransactData(string _toWrite,int _timeOut,bool corruptionCheck): " + e.ToString());
-                // Any failure closes the port. The next SendData or TransactData opens it again,
-                // but a failure after the handler was removed leaves it detached.
+                // Any failure closes the port. The next SendData or TransactData opens it again.
+                // The handler is removed and added, so it is attached once whichever step failed.
                 _port.Close();
+                _port.DataReceived -= new SerialDataReceivedEventHandler(_port_DataReceived);
+                _port.DataReceived += new SerialDataReceivedEventHandler(_port_DataReceived);
                 throw e;
             }
         }
@@ -485,24 +489,30 @@ namespace GalnoNex.Infrastructure.Interface.DataProviders
 
         public void Reset()
         {
-            // Unlike the constructors, this does not set DtrEnable, RtsEnable or PinChanged again,
-            // and DataReceived is attached once more on the same object.
+            // Unlike the constructors, this does not set DtrEnable, RtsEnable or PinChanged again.
+            // The port keeps its own settings, and DataReceived stays attached once.
             _port.Close();
             string PortName = _port.PortName;
+            int BaudRate = _port.BaudRate;
+            int DataBits = _port.DataBits;
+            Parity Parity = _port.Parity;
+            StopBits StopBits = _port.StopBits;
+            Handshake Handshake = _port.Handshake;
 
             _port.Dispose();
 
             Thread.Sleep(100);
 
             _port.PortName = PortName;
-            _port.BaudRate = 19200;
-            _port.DataBits = 8;
-            _port.Parity = Parity.None;
-            _port.StopBits = StopBits.One;
-            _port.Handshake = Handshake.None;
+            _port.BaudRate = BaudRate;
+            _port.DataBits = DataBits;
+            _port.Parity = Parity;
+            _port.StopBits = StopBits;
+            _port.Handshake = Handshake;
             _port.NewLine = "\r";
             _port.ReadTimeout = 250;
 
+            _port.DataReceived -= new SerialDataReceivedEventHandler(_port_DataReceived);
             _port.DataReceived += new SerialDataReceivedEventHandler(_port_DataReceived);
 
             try

@@ -213,14 +213,15 @@ namespace GalnoNex.Infrastructure.Interface.DataProviders
         {
             try
             {
-                // Validate opens and then closes the port. If the constructor left the port open,
-                // Open throws and this returns false.
+                // Validate opens the port, writes and closes it again. A port that the constructor
+                // left open is used as it is and stays open.
                 lock(_port)
                 {
                     if (this._port == null) return false;
-                    this._port.Open();
+                    bool wasOpen = this._port.IsOpen;
+                    if (!wasOpen) this._port.Open();
                     this._port.Write("\r");
-                    this._port.Close();
+                    if (!wasOpen) this._port.Close();
                 }
                 return true;
             }
@@ -239,17 +240,18 @@ namespace GalnoNex.Infrastructure.Interface.DataProviders
         /// <returns></returns>
         public bool Validate(string toValidate, int wait)
         {
-            // This overload returns false whether or not a character is read, so only the log
-            // entry tells the two cases apart.
+            // True once a character comes back within wait milliseconds.
             try
             {
                 if (this._port == null) return false;
-                this._port.Open();
+                bool wasOpen = this._port.IsOpen;
+                if (!wasOpen) this._port.Open();
                 this._port.Write(toValidate);
                 char[] chars = new char[1];
+                this._port.ReadTimeout = wait;
                 this._port.Read(chars, 0, 1);
-                this._port.Close();
-                return false;
+                if (!wasOpen) this._port.Close();
+                return true;
             }
             catch
             {
@@ -277,12 +279,13 @@ namespace GalnoNex.Infrastructure.Interface.DataProviders
                     // reach DataReceived.
                     this._port.DiscardOutBuffer();
                     this._port.Write(_toWrite);
+                    ErrorStatus = SerialDataStatus.NoError;
                 }
             }
             catch (Exception e)
             {
-                // Errors are not thrown. Callers must read ErrorStatus, which is never reset to
-                // NoError on success.
+                // Errors are not thrown. Callers must read ErrorStatus, which a success resets to
+                // NoError.
                 ErrorStatus = SerialDataStatus.IOError;
                 Trace.WriteLine("Exception@SendData(string _toWrite): " + e.ToString());
             }
@@ -305,6 +308,7 @@ namespace GalnoNex.Infrastructure.Interface.DataProviders
                     byte[] temp = new byte[1];
                     temp[0] = _toWrite;
                     this._port.Write(temp, 0, 1);
+                    ErrorStatus = SerialDataStatus.NoError;
                 }
             }
             catch (Exception e)
@@ -361,7 +365,7 @@ namespace GalnoNex.Infrastructure.Interface.DataProviders
 
                 // The event handler is detached while the transaction runs, so the reply is
                 // collected here and not drained by ReadExisting in the listener callback. Every
-                // exit path must re-attach it; the exception path does not.
+                // exit path re-attaches it before the port is unlocked.
                 _port.DataReceived -= new SerialDataReceivedEventHandler(_port_DataReceived);
 
                 if (!this._port.IsOpen ) { this._port.Open(); }
@@ -383,11 +387,12 @@ namespace GalnoNex.Infrastructure.Interface.DataProviders
                 sPortResponse = "";
 
                 int count = 0;
+                int start = Environment.TickCount;
 
-                // The loop has no fixed deadline. It ends after dataCount polls that read nothing,
-                // each about 10 ms apart, and polls that do bring data don't count. With the
-                // default of 8 it returns about 80 ms after the port goes quiet, and a steady
-                // stream keeps it looping. _timeOut is not used here.
+                // The loop ends after dataCount polls that read nothing, each about 10 ms apart,
+                // and polls that do bring data don't count. With the default of 8 it returns about
+                // 80 ms after the port goes quiet. A steady stream ends it _timeOut ms after the
+                // write.
                 do
                     {
                         Thread.Sleep(10);
@@ -396,7 +401,7 @@ namespace GalnoNex.Infrastructure.Interface.DataProviders
                         
                         if (string.IsNullOrEmpty(temp)) count++;
                         
-                    } while (count < dataCount);
+                    } while (count < dataCount && Environment.TickCount - start < _timeOut);
 
                     _port.DataReceived += new SerialDataReceivedEventHandler(_port_DataReceived);
 
@@ -421,7 +426,11 @@ namespace GalnoNex.Infrastructure.Interface.DataProviders
            
             catch (Exception e)
             {
-                if (locked) Monitor.Exit(_port);
+                if (locked)
+                {
+                    _port.DataReceived += new SerialDataReceivedEventHandler(_port_DataReceived);
+                    Monitor.Exit(_port);
+                }
                 Trace.WriteLine("Exception@TransactData(string _toWrite,int _timeOut,bool corruptionCheck): " + e.ToString());
                 // "throw e" restarts the stack trace at this line, so the trace written just above
                 // is the only record of where the exception began.
@@ -503,18 +512,23 @@ namespace GalnoNex.Infrastructure.Interface.DataProviders
         }
 
         /// <summary>
-        /// The port is closed and disposed, then the same object is given its settings again and
-        /// reopened. The handler is added once more, so two subscriptions can stack up. DtrEnable
-        /// and RtsEnable are not set again.
+        /// The port is closed and disposed, then the same object is given its own settings again
+        /// and reopened. The handler stays attached once. DtrEnable and RtsEnable are not set
+        /// again.
         /// </summary>
         public void Reset()
         {
             lock (_port)
             {
                 _port.Close();
-                // The name is kept before Dispose so the port can be reopened on the same COM
-                // port.
+                // The name and settings are kept before Dispose so the port is reopened on the same
+                // COM port as it was.
                 string PortName = _port.PortName;
+                int BaudRate = _port.BaudRate;
+                int DataBits = _port.DataBits;
+                Parity Parity = _port.Parity;
+                StopBits StopBits = _port.StopBits;
+                Handshake Handshake = _port.Handshake;
 
                 _port.Dispose();
 
@@ -523,14 +537,15 @@ namespace GalnoNex.Infrastructure.Interface.DataProviders
                 Thread.Sleep(100);
 
                 _port.PortName = PortName;
-                _port.BaudRate = 19200;
-                _port.DataBits = 8;
-                _port.Parity = Parity.None;
-                _port.StopBits = StopBits.One;
-                _port.Handshake = Handshake.None;
+                _port.BaudRate = BaudRate;
+                _port.DataBits = DataBits;
+                _port.Parity = Parity;
+                _port.StopBits = StopBits;
+                _port.Handshake = Handshake;
                 _port.NewLine = "\r";
                 _port.ReadTimeout = 250;
 
+                _port.DataReceived -= new SerialDataReceivedEventHandler(_port_DataReceived);
                 _port.DataReceived += new SerialDataReceivedEventHandler(_port_DataReceived);
                
                 try

@@ -2,6 +2,7 @@ using System;
 using Microsoft.Practices.CompositeUI.Utility;
 using System.Drawing;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace GalnoNex.Infrastructure.Interface.Measurement
 {
@@ -242,12 +243,12 @@ namespace GalnoNex.Infrastructure.Interface.Measurement
         #region methods
 
         /// <summary>
-        /// Every "value" in the expression text is replaced by the number in current-culture form,
-        /// then evaluated. For example, "value*1000" with 0.5 gives 500.
+        /// Every "value" in the expression text is replaced by the number in invariant-culture form,
+        /// then evaluated. For example, "value*1000" with 0.5 gives 500 under any culture.
         /// </summary>
         double TranslateValue(double value)
         {
-            string translateString = _expression.Replace("value", value.ToString());
+            string translateString = _expression.Replace("value", value.ToString(CultureInfo.InvariantCulture));
             return EvaluationService.EvalToDouble(translateString);
  
         }
