@@ -55,6 +55,14 @@ namespace GalnoNex.Tests
             holder.Unbind();
             dev.Poll();
             Assert.Equal(3, lines.Count);
+
+            // A selected type that the poll lacks still gives its empty field.
+            List<string> gasless = new List<string>();
+            dev.MeasuredParameters.Remove(dev.GetCurrentMeasurement(ParameterType.Gas));
+            ParameterTypeList types = new ParameterTypeList { ParameterType.Gas, ParameterType.MassFlow };
+            Holder(new LogDataHolder(dev, types, types), gasless);
+            dev.Poll();
+            Assert.StartsWith("Dev||" + dev.GetCurrentMeasurement(ParameterType.MassFlow).CurrentValue + "|", Assert.Single(gasless));
         }
 
         [Fact]

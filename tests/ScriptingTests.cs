@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using GalnoNex.Devices.Simulated;
 using GalnoNex.Infrastructure.Interface;
@@ -74,6 +76,9 @@ namespace GalnoNex.Tests
             NewScriptViewPresenter presenter = module.WorkItems.AddNew<NewScriptWorkItem>().Items.AddNew<NewScriptViewPresenter>();
             Assert.Equal(new[] { new KeyValuePair<string, string>("Flow A", "A_3"), new KeyValuePair<string, string>("Flow B", "B_4") }, presenter.GetRegisteredObjects());
             Assert.Equal(new[] { "Poll_Log", "Set_SetPoint" }, presenter.GetMethods(typeof(SimulatedInstrument)).OrderBy(name => name));
+            Task<List<KeyValuePair<Assembly, Type>>> scan = Task.Run(() => presenter.GetScriptableObjects());
+            Assert.True(scan.Wait(10000), "the scan waited on the user");
+            Assert.Contains(typeof(SimulatedInstrument), scan.Result.Select(pair => pair.Value));
             Script first = new Script { Name = "First" };
             presenter.SaveScript(first, null);
             Assert.Empty(module.WorkItems);
@@ -130,6 +135,28 @@ namespace GalnoNex.Tests
                 Assert.StartsWith("Starting script\n", Text(output));
                 Assert.True(File.ReadAllLines(log).Length > 5);
             }
+            File.Delete(log);
+        }
+
+        [Fact]
+        public void AScriptThatCannotStartSaysWhyAndClosesItsLog()
+        {
+            string log = Path.GetTempFileName();
+            File.Delete(log);
+            WorkItem scriptItem = Root().WorkItems.AddNew<WorkItem>();
+            scriptItem.State["Script"] = new Script { LogName = log };
+            ScriptViewPresenter presenter = scriptItem.Items.AddNew<ScriptViewPresenter>();
+
+            RichTextBox output = new RichTextBox();
+            presenter.RunScript("Output.WriteLine('x'", output);
+            Assert.StartsWith("Unable to run script: ", output.Text);
+            Assert.False(File.Exists(log));
+
+            // The output must be a RichTextBox, so this run fails after its log is opened.
+            TextBox plain = new TextBox();
+            presenter.RunScript("Output.WriteLine('x');", plain);
+            Assert.StartsWith("Unable to run script: ", plain.Text);
+            Assert.Equal(new[] { "Identifier,Pressure,Temperature,Volume,Mass,Set Point,Total,Gas,Date,Time" }, File.ReadAllLines(log));
             File.Delete(log);
         }
 

@@ -87,7 +87,9 @@ namespace GalnoNex.Tests
         [Fact]
         public void RefreshRelaysEachPollThroughTheOverrides()
         {
-            DeviceWrapper wrapper = Wrap(Sim());
+            SimulatedDevice device = Sim();
+            DeviceWrapper wrapper = Wrap(device);
+            wrapper.InternalDevice = device;
             List<(object, DataFrame)> frames = new List<(object, DataFrame)>();
             wrapper.OnPollCompleted += (o, e) => frames.Add((o, e.Data));
             wrapper.MeasurementOverrideList.Add(new MeasurementOverride { Type = MeasurementType.Pressure, Reading = 99 });
@@ -96,6 +98,10 @@ namespace GalnoNex.Tests
             Assert.Same(wrapper, Assert.Single(frames).Item1);
             Assert.Equal(99m, frames[0].Item2.Pressure.Reading);
             Assert.Equal(25m, frames[0].Item2.Temperature.Reading);
+
+            wrapper.InternalDevice = Sim("B");
+            device.Poll();
+            Assert.Single(frames);
         }
 
         [Fact]

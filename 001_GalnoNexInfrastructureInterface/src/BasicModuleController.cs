@@ -134,13 +134,16 @@ namespace GalnoNex.Infrastructure.Interface
                         Image           iconImage = item.Icon.GetThumbnailImage(16, 16, null, IntPtr.Zero);
 
                         e.Graphics.DrawImage(iconImage, e.Bounds.X + 2, e.Bounds.Y + 2);
+                        iconImage.Dispose();
 						if (e.Index == DockableWindow.SelectedIndex)
 						{
-							e.Graphics.DrawString(itemName, new Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular), new SolidBrush(Color.Black), e.Bounds.X + 22, e.Bounds.Y + 4);
+							using (Font font = new Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular))
+								e.Graphics.DrawString(itemName, font, Brushes.Black, e.Bounds.X + 22, e.Bounds.Y + 4);
 						}
 						else
 						{
-							e.Graphics.DrawString(itemName, new Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular), new SolidBrush(Color.Black), e.Bounds.X + 22, e.Bounds.Y + 4);
+							using (Font font = new Font(FontFamily.GenericSansSerif, 8, FontStyle.Regular))
+								e.Graphics.DrawString(itemName, font, Brushes.Black, e.Bounds.X + 22, e.Bounds.Y + 4);
 						}
 					}
 					catch (Exception ex)

@@ -82,7 +82,8 @@ namespace GalnoNex.Infrastructure.Interface
 
         /// <summary>
         /// Builds one line: the device name, then one field for each type in master in master's
-        /// order, then the date and time. A type not in p gives an empty field.
+        /// order, then the date and time. A type not in p, or missing from the poll, gives an empty
+        /// field.
         /// </summary>
         private void d_ValidPoll(object sender, DataEventArgs<MeasurementParameterList> e)
         {
@@ -102,13 +103,17 @@ namespace GalnoNex.Infrastructure.Interface
                         {
                             output = output + "|" + m.CurrentValue;
                         }
+                        else
+                            output = output + "|";
                     }
                 }
 
                 // "d" is the current culture's short date. The time is 24-hour with hundredths.
                 // For example, device A with values 1.5 and 2 and one unselected type in between
-                // gives "A|1.5||2|<date>|13:05:09.42".
-                output = output + "|" + DateTime.Now.ToString("d") + "|" + DateTime.Now.ToString("HH:mm:ss.ff");
+                // gives "A|1.5||2|<date>|13:05:09.42". The clock is read once, so both belong to
+                // the same moment.
+                DateTime now = DateTime.Now;
+                output = output + "|" + now.ToString("d") + "|" + now.ToString("HH:mm:ss.ff");
 
                 ValidPoll(this, new DataEventArgs<string>(output));
             }

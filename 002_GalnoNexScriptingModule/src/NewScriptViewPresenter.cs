@@ -88,12 +88,20 @@ namespace GalnoNex.ScriptingModule
             Assembly[] assemblies = AppDomain.CurrentDomain.GetAssemblies();
             foreach (Assembly current in assemblies)
             {
-                MessageBox.Show(current.FullName);
-                Type[] types = current.GetTypes();
+                Type[] types;
+                try
+                {
+                    types = current.GetTypes();
+                }
+                catch (ReflectionTypeLoadException ex)
+                {
+                    // The types that did load are still searched; the others are null here.
+                    types = ex.Types;
+                }
                 foreach (System.Type t in types)
                 {
                     // Only classes are kept, and the interface is matched by its full name string.
-                    if (t.IsClass)
+                    if (t != null && t.IsClass)
                         if (t.GetInterface("GalnoNex.Infrastructure.Interface.IScriptableObjects") != null)
                         {
                             ret.Add(new KeyValuePair<Assembly,Type>(current,t));

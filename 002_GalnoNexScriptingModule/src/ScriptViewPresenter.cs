@@ -55,10 +55,10 @@ namespace GalnoNex.ScriptingModule
                 }
                 catch { }
 
+                StreamWriter sw = null;
                 try
                 {
                     ScriptDotNet.Script s = ScriptDotNet.Script.Compile(funcs + toRun);
-                    StreamWriter sw;
                     if (logname.Length > 0)
                     {
                         if (!File.Exists(logname))
@@ -96,8 +96,13 @@ namespace GalnoNex.ScriptingModule
                     t.Start();
 
                 }
-                catch
+                catch (Exception ex)
                 {
+                    // A run that cannot start, such as one with a syntax error, closes the log it
+                    // opened and says why.
+                    if (sw != null)
+                        sw.Close();
+                    output.Text += "Unable to run script: " + ex.Message + "\r\n";
                 }
             }
             catch { }
@@ -124,7 +129,7 @@ namespace GalnoNex.ScriptingModule
                 // Cancel is set before Abort so a script that checks Info.Cancel can end on its
                 // own.
                 Info.Cancel = true;
-                if (t.IsAlive)
+                if (t != null && t.IsAlive)
                 {
                     t.Abort();
                     // Polls once a second until the aborted thread has actually exited.

@@ -78,6 +78,14 @@ namespace GalnoNex.Infrastructure.Interface.ViewItems
             get { return _Device; }
             set
             {
+                // A wrapper assigned earlier stops feeding this series.
+                if (_Device != null)
+                {
+                    _Device.FPPollCompleted -= DeviceFPPollCompleted;
+                    _Device.OnPollCompleted -= DeviceOnPollCompleted;
+                    if (_Device.InternalDevice != null)
+                        _Device.InternalDevice.FPMeasurementCompleted -= DeviceFPMeasurementCompleted;
+                }
                 _Device = value;
                 if (_Device?.InternalDevice != null)
                 {
@@ -87,8 +95,7 @@ namespace GalnoNex.Infrastructure.Interface.ViewItems
                     if (_Device.IsFP)
                     {
                         // Removing before adding keeps only one subscription when Device is
-                        // assigned more than once with the same wrapper. A wrapper assigned
-                        // earlier keeps its handlers.
+                        // assigned more than once with the same wrapper.
                         _Device.FPPollCompleted -= DeviceFPPollCompleted;
                         _Device.FPPollCompleted += DeviceFPPollCompleted;
                         _Device.InternalDevice.FPMeasurementCompleted -= DeviceFPMeasurementCompleted;
@@ -157,53 +164,63 @@ namespace GalnoNex.Infrastructure.Interface.ViewItems
 
         private void DeviceFPPollCompleted(FPDataFrame frame)
         {
-            DeviceWrapper device = this.Device;
-            // The wrapper is read into a local once for this check, but the lines below read
-            // Device again.
-            if (device == null || !device.IsOnline) return;
+            try
+            {
+                DeviceWrapper device = this.Device;
+                // The wrapper is read into a local once for this check, but the lines below read
+                // Device again.
+                if (device == null || !device.IsOnline) return;
 
-            // The caption is rebuilt on every frame so that unit changes on the device show up.
-            // The base text ends in a space and the units add another, which gives two spaces, as
-            // in "Dev (X) Temperature  (C)".
-            Caption = Device.Name + " " + Parameter.GetDescription() + " ";
-            if (Parameter == MeasurementType.AbsolutePressure)
-            {
-                Caption += " (" + Device.PressureUnits + ")";
-                UpdatePoints(CurrentX, frame.AbsolutePressure);
+                // The caption is rebuilt on every frame so that unit changes on the device show up.
+                // The base text ends in a space and the units add another, which gives two spaces, as
+                // in "Dev (X) Temperature  (C)".
+                Caption = Device.Name + " " + Parameter.GetDescription() + " ";
+                if (Parameter == MeasurementType.AbsolutePressure)
+                {
+                    Caption += " (" + Device.PressureUnits + ")";
+                    UpdatePoints(CurrentX, frame.AbsolutePressure);
+                }
+                else if (Parameter == MeasurementType.GaugePressure)
+                {
+                    Caption += " (" + Device.PressureUnits + ")";
+                    UpdatePoints(CurrentX, frame.GaugePressure);
+                }
+                else if (Parameter == MeasurementType.BaroPressure)
+                {
+                    Caption += " (" + Device.PressureUnits + ")";
+                    UpdatePoints(CurrentX, frame.BaroPressure);
+                }
+                else if (Parameter == MeasurementType.Temperature)
+                {
+                    Caption += " (" + Device.TemperatureUnits + ")";
+                    UpdatePoints(CurrentX, frame.Temperature);
+                }
+                else if (Parameter == MeasurementType.VolumetricFlow)
+                {
+                    Caption += " (" + Device.VolumetricUnits + ")";
+                    UpdatePoints(CurrentX, frame.VolumetricFlow);
+                }
+                else if (Parameter == MeasurementType.MassFlow)
+                {
+                    Caption += " (" + Device.MassUnits + ")";
+                    UpdatePoints(CurrentX, frame.MassFlow);
+                }
+                else if (Parameter == MeasurementType.RelativeHumidity)
+                {
+                    Caption += " (%)";
+                    UpdatePoints(CurrentX, frame.RelativeHumidity);
+                }
+                // X goes up by one per poll even when the quantity has no branch above, which leaves a
+                // gap on the axis.
+                CurrentX += 1;
             }
-            else if (Parameter == MeasurementType.GaugePressure)
+            catch (Exception ex)
             {
-                Caption += " (" + Device.PressureUnits + ")";
-                UpdatePoints(CurrentX, frame.GaugePressure);
+                // A reading that fits no decimal, such as NaN, is shown and logged as in
+                // DeviceOnPollCompleted, and the frame is skipped.
+                ExceptionViewer.GlobalExceptionViewer.Show(ex);
+                Cyvira.Infrastructure.DebugLogger.Log("Failed to update chart series", ex);
             }
-            else if (Parameter == MeasurementType.BaroPressure)
-            {
-                Caption += " (" + Device.PressureUnits + ")";
-                UpdatePoints(CurrentX, frame.BaroPressure);
-            }
-            else if (Parameter == MeasurementType.Temperature)
-            {
-                Caption += " (" + Device.TemperatureUnits + ")";
-                UpdatePoints(CurrentX, frame.Temperature);
-            }
-            else if (Parameter == MeasurementType.VolumetricFlow)
-            {
-                Caption += " (" + Device.VolumetricUnits + ")";
-                UpdatePoints(CurrentX, frame.VolumetricFlow);
-            }
-            else if (Parameter == MeasurementType.MassFlow)
-            {
-                Caption += " (" + Device.MassUnits + ")";
-                UpdatePoints(CurrentX, frame.MassFlow);
-            }
-            else if (Parameter == MeasurementType.RelativeHumidity)
-            {
-                Caption += " (%)";
-                UpdatePoints(CurrentX, frame.RelativeHumidity);
-            }
-            // X goes up by one per poll even when the quantity has no branch above, which leaves a
-            // gap on the axis.
-            CurrentX += 1;
         }
 
         /// <summary>

@@ -29,6 +29,14 @@ namespace GalnoNex.Infrastructure.Interface.ViewItems
             get { return _InternalDevice; }
             set
             {
+                // The handlers leave the device assigned before, so each event is raised once and
+                // only for the current device.
+                if (_InternalDevice != null)
+                {
+                    _InternalDevice.OnPollCompleted -= InternalDevicePollCompleted;
+                    _InternalDevice.FPPollCompleted -= InternalDeviceFPPollCompleted;
+                    _InternalDevice.OnDeviceOnlineChanged -= InternalDeviceOnlineChanged;
+                }
                 _InternalDevice = value;
                 if (_InternalDevice != null)
                 {
@@ -37,17 +45,21 @@ namespace GalnoNex.Infrastructure.Interface.ViewItems
                     DeviceIdentifier = value.DeviceIdentifier;
                     COMPort = value.COMPort;
                     BaudRate = value.Baud;
-                    // Each assignment adds new handlers to the device and never removes the old
-                    // ones, so assigning the same device twice raises every event twice. Poll
-                    // frames go through MeasurementOverrideList when one is set, so listeners see
-                    // the adjusted readings rather than the raw frame.
-                    InternalDevice.OnPollCompleted += (o, ex) => OnPollCompleted?.Invoke(this,
-                        new Cyvira.Devices.Common.Events.EventArgs<DataFrame>(MeasurementOverrideList != null ? MeasurementOverrideList.ProcessFrame(ex.Data) : ex.Data));
-                    InternalDevice.FPPollCompleted += frame => FPPollCompleted?.Invoke(frame);
-                    InternalDevice.OnDeviceOnlineChanged += (o, ex) => OnOnlineChanged?.Invoke(this, new Cyvira.Devices.Common.Events.EventArgs<bool>(ex.Data));
+                    InternalDevice.OnPollCompleted += InternalDevicePollCompleted;
+                    InternalDevice.FPPollCompleted += InternalDeviceFPPollCompleted;
+                    InternalDevice.OnDeviceOnlineChanged += InternalDeviceOnlineChanged;
                 }
             }
         }
+
+        // Poll frames go through MeasurementOverrideList when one is set, so listeners see the
+        // adjusted readings rather than the raw frame.
+        private void InternalDevicePollCompleted(object o, Cyvira.Devices.Common.Events.EventArgs<DataFrame> ex) => OnPollCompleted?.Invoke(this,
+            new Cyvira.Devices.Common.Events.EventArgs<DataFrame>(MeasurementOverrideList != null ? MeasurementOverrideList.ProcessFrame(ex.Data) : ex.Data));
+
+        private void InternalDeviceFPPollCompleted(FPDataFrame frame) => FPPollCompleted?.Invoke(frame);
+
+        private void InternalDeviceOnlineChanged(object o, Cyvira.Devices.Common.Events.EventArgs<bool> ex) => OnOnlineChanged?.Invoke(this, new Cyvira.Devices.Common.Events.EventArgs<bool>(ex.Data));
 
         [DataMember]
         public string DeviceIdentifier { get; protected set; }
@@ -123,7 +135,7 @@ namespace GalnoNex.Infrastructure.Interface.ViewItems
         }
 
         [IgnoreDataMember]
-        public override bool IsOnline => InternalDevice?.IsOnline ?? true;
+        public override bool IsOnline => InternalDevice?.IsOnline ?? false;
 
         public bool IsController => InternalDevice?.IsController ?? false;
 
