@@ -29,8 +29,8 @@ namespace GalnoNex.Infrastructure.Interface.ViewItems
             get { return _InternalDevice; }
             set
             {
-                // The handlers leave the device assigned before, so each event is raised once and
-                // only for the current device.
+                // The handlers are taken off the device assigned before, so each event is raised
+                // once and only for the current device.
                 if (_InternalDevice != null)
                 {
                     _InternalDevice.OnPollCompleted -= InternalDevicePollCompleted;
