@@ -78,7 +78,8 @@ namespace GalnoNex.Infrastructure.Interface.ViewItems
             get { return _Device; }
             set
             {
-                // A wrapper assigned earlier stops feeding this series.
+                // The wrapper assigned before, even the same one, stops feeding this series, so
+                // each wrapper is subscribed once and only the current one plots here.
                 if (_Device != null)
                 {
                     _Device.FPPollCompleted -= DeviceFPPollCompleted;
@@ -94,16 +95,11 @@ namespace GalnoNex.Infrastructure.Interface.ViewItems
                     DeviceIdentifier = _Device.WorkItemIdentifier;
                     if (_Device.IsFP)
                     {
-                        // Removing before adding keeps only one subscription when Device is
-                        // assigned more than once with the same wrapper.
-                        _Device.FPPollCompleted -= DeviceFPPollCompleted;
                         _Device.FPPollCompleted += DeviceFPPollCompleted;
-                        _Device.InternalDevice.FPMeasurementCompleted -= DeviceFPMeasurementCompleted;
                         _Device.InternalDevice.FPMeasurementCompleted += DeviceFPMeasurementCompleted;
                     }
                     else
                     {
-                        _Device.OnPollCompleted -= DeviceOnPollCompleted;
                         _Device.OnPollCompleted += DeviceOnPollCompleted;
                     }
                 }
