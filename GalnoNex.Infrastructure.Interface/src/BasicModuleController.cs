@@ -128,7 +128,6 @@ namespace GalnoNex.Infrastructure.Interface
 						// Offline items get " (!)" appended, for example "Probe" becomes "Probe
 						// (!)".
 						string			itemName = item.Name + (item.IsOnline ? "" : " (!)");
-                        SizeF           iconSize = item.Icon.PhysicalDimension;
                         // Icons are scaled to 16x16. The text starts at X+22, leaving 2 px of
                         // padding on each side plus a 2 px gap after the icon.
                         Image           iconImage = item.Icon.GetThumbnailImage(16, 16, null, IntPtr.Zero);
@@ -156,18 +155,14 @@ namespace GalnoNex.Infrastructure.Interface
 
 		protected virtual void OnItemsRefreshing()
 		{
-			try
+			// Refresh can arrive from a non-UI thread, so the clear and rebuild are marshalled
+			// onto the window's thread.
+			DockableWindow.SafeInvoke((Action)(() =>
 			{
-				// Refresh can arrive from a non-UI thread, so the clear and rebuild are marshalled
-				// onto the window's thread.
-				DockableWindow.SafeInvoke((Action)(() =>
-				{
-					DockableWindow.ClearItems();
-					CreateAndPopulateItems();
-					RegisterItemsWithWindow();
-				}));
-			}
-			catch { throw; }
+				DockableWindow.ClearItems();
+				CreateAndPopulateItems();
+				RegisterItemsWithWindow();
+			}));
 		}
 
 		protected virtual void OnItemAdding()
@@ -248,14 +243,13 @@ namespace GalnoNex.Infrastructure.Interface
 			listDockableWindow.TabImage = tabImage;
 			// HideOnly keeps the window alive, so the menu can reopen it with the same contents.
 			listDockableWindow.CloseAction = DockControlCloseAction.HideOnly;
-			var window = listDockableWindow;
-			WorkItem.UIExtensionSites["WindowManager"].Add(window);
-			window.OpenDocked(ContainerDockLocation.Right);
+			WorkItem.UIExtensionSites["WindowManager"].Add(listDockableWindow);
+			listDockableWindow.OpenDocked(ContainerDockLocation.Right);
 			// The window starts docked right but collapsed, which shows only its tab until the
 			// user opens it.
-			window.LayoutSystem.Collapsed = true;
+			listDockableWindow.LayoutSystem.Collapsed = true;
 
-			return window;
+			return listDockableWindow;
 		}
 	}
 }

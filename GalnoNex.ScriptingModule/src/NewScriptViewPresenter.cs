@@ -67,8 +67,6 @@ namespace GalnoNex.ScriptingModule
                     ret.Add(m.Name);
                 }
 
-                obj = null;
-
                 return ret;
             }
             catch (Exception ex)
@@ -114,9 +112,7 @@ namespace GalnoNex.ScriptingModule
 
         public Script GetTargetScript()
         {
-            Script s = (Script)this.WorkItem.State["TargetScript"];
-
-            return s;
+            return (Script)this.WorkItem.State["TargetScript"];
         }
 
         public List<IDevice> GetDevices()
@@ -128,9 +124,7 @@ namespace GalnoNex.ScriptingModule
         {
             // Devices come from the root work item's shared state, keyed "Devices".
             IDeviceList dl = new IDeviceList((List<IDevice>)this.WorkItem.RootWorkItem.State["Devices"]);
-            IDevice d = dl.FindByWorkItemIdentifier(WI);
-
-            return d;
+            return dl.FindByWorkItemIdentifier(WI);
         }
 
         public List<KeyValuePair<string, string>> GetRegisteredObjects()

@@ -80,8 +80,7 @@ namespace GalnoNex.ScriptingModule
                         // the script, e.g. "Flow@1" becomes "Flow_1".
                         s.AddObject(item.WorkItemIdentifier.Replace('@', '_'), item);
                     }
-                    RichTextOutput output_object = new RichTextOutput((RichTextBox)output);
-                    s.AddObject("Output", output_object);
+                    s.AddObject("Output", new RichTextOutput((RichTextBox)output));
                     s.AddObject("Info", Info);
 
                     s.AddType("MessageBox", typeof(MessageBox));
@@ -118,8 +117,7 @@ namespace GalnoNex.ScriptingModule
         public IDevice FindDevice(string WI)
         {
             IDeviceList cond = new IDeviceList((List<IDevice>)WorkItem.RootWorkItem.State["Devices"]);
-            IDevice tr = cond.FindByWorkItemIdentifier(WI);
-            return tr;
+            return cond.FindByWorkItemIdentifier(WI);
         }
 
         public void StopScript(ref RichTextBox output)
@@ -168,8 +166,8 @@ namespace GalnoNex.ScriptingModule
                 si.Width = 500;
                 si.Height = 500;
                 si.Icon = Resources.script1;
-                ((SmartPartInfo)si).Title = "Script - " + ((Script)(WorkItem.State["Script"])).Name;
-                ((SmartPartInfo)si).Description = "Script - " + ((Script)(WorkItem.State["Script"])).Name;
+                si.Title = "Script - " + ((Script)(WorkItem.State["Script"])).Name;
+                si.Description = "Script - " + ((Script)(WorkItem.State["Script"])).Name;
                 return si;
             }
 

@@ -12,8 +12,7 @@ namespace GalnoNex.Infrastructure.Interface.DataProviders
             if (name.StartsWith("COM"))
             {                
                 int port = Convert.ToInt32(name.Replace("COM", ""));
-                SerialDataProviderTS s = new SerialDataProviderTS(port);
-                return s;
+                return new SerialDataProviderTS(port);
             }
             else
                 throw new Exception("Unable to create data provider.  Unknown type " + name + ".");

@@ -63,8 +63,7 @@ namespace GalnoNex.Infrastructure.Interface.DataProviders
         {
             get
             {
-                string PortString = _port.PortName.Replace("COM", "");
-                return int.Parse(PortString);
+                return int.Parse(_port.PortName.Replace("COM", ""));
             }
         }
 

@@ -59,8 +59,7 @@ namespace GalnoNex.Infrastructure.Interface.DataProviders
             {
                 // The number is taken by removing "COM". A name without that pattern, such as one
                 // given to the string constructor, makes int.Parse throw.
-                string PortString = _port.PortName.Replace("COM", "");
-                return int.Parse(PortString);
+                return int.Parse(_port.PortName.Replace("COM", ""));
             }
         }
 

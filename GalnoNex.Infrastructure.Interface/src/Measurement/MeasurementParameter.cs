@@ -382,7 +382,7 @@ namespace GalnoNex.Infrastructure.Interface.Measurement
                     s += sign + value.ToString(this[i].Format) + " ";
                     
                 }
-                else s+= this[i].CurrentValue.ToString() + " ";
+                else s+= this[i].CurrentValue + " ";
             }
             return s.Trim();
         }

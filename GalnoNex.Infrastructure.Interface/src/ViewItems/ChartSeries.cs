@@ -162,10 +162,7 @@ namespace GalnoNex.Infrastructure.Interface.ViewItems
         {
             try
             {
-                DeviceWrapper device = this.Device;
-                // The wrapper is read into a local once for this check, but the lines below read
-                // Device again.
-                if (device == null || !device.IsOnline) return;
+                if (Device == null || !Device.IsOnline) return;
 
                 // The caption is rebuilt on every frame so that unit changes on the device show up.
                 // The base text ends in a space and the units add another, which gives two spaces, as
