@@ -207,11 +207,11 @@ namespace GalnoNex.Infrastructure.Interface
 			OnItemsRefreshing();
 		}
 
-		private ToolStripMenuItem AddViewMenuItem(string Text, CheckState state)
+		private ToolStripMenuItem AddViewMenuItem(string text, CheckState state)
 		{
 			ToolStripMenuItem item = new ToolStripMenuItem
 			{
-				Text = Text,
+				Text = text,
 				CheckState = state
 			};
 			WorkItem.UIExtensionSites["ViewMenu"].Add(item);
@@ -219,13 +219,13 @@ namespace GalnoNex.Infrastructure.Interface
 			return item;
 		}
 
-		private void RegisterListItem(IListBoxItem l, ListDockableWindow	targetWindow)
+		private void RegisterListItem(IListBoxItem item, ListDockableWindow	targetWindow)
         {
             try
             {
                 // Each item is added on its own, so one failure is logged and the other items are
                 // still registered.
-                targetWindow.AddItem(l);
+                targetWindow.AddItem(item);
             }
             catch (Exception ex)
             {

@@ -15,7 +15,7 @@ namespace GalnoNex.Infrastructure.Interface
         public event EventHandler<DataEventArgs<ElapsedEventArgs>> StopLogging;
 
         [NonSerialized]
-        private System.Timers.Timer t; 
+        private System.Timers.Timer _timer;
         private DateTime _nextStart;
         public DateTime NextStart
         {
@@ -51,7 +51,7 @@ namespace GalnoNex.Infrastructure.Interface
         /// System.Timers.Timer raises Elapsed on a thread-pool thread, so StartLogging and
         /// StopLogging handlers run off the UI thread.
         /// </summary>
-        private void t_Elapsed(object sender, ElapsedEventArgs e)
+        private void _timer_Elapsed(object sender, ElapsedEventArgs e)
         {
             if (e.SignalTime >= _nextStart)
             {
@@ -80,12 +80,12 @@ namespace GalnoNex.Infrastructure.Interface
 
         public void StartTimer()
         {
-            if (t == null)
+            if (_timer == null)
             {
-                t = new Timer(1000); //one second
-                t.Elapsed += new ElapsedEventHandler(t_Elapsed);
+                _timer = new Timer(1000); //one second
+                _timer.Elapsed += new ElapsedEventHandler(_timer_Elapsed);
             }
-            t.Start();
+            _timer.Start();
         }
 
         /// <summary>
@@ -93,7 +93,7 @@ namespace GalnoNex.Infrastructure.Interface
         /// </summary>
         public void StopTimer()
         {
-            t.Stop();
+            _timer.Stop();
         }
 
         public void UpdateStart()
@@ -119,7 +119,7 @@ namespace GalnoNex.Infrastructure.Interface
         public void UpdateStop()
         {
             if (_repeat == SchedRepeat.None) //stop logging all together
-                t.Stop();
+                _timer.Stop();
             else if (_repeat == SchedRepeat.Daily)
                 _nextStop = _nextStop.AddDays(1);
             else if (_repeat == SchedRepeat.Weekly)

@@ -188,25 +188,25 @@ namespace GalnoNex.Infrastructure.Interface.DataProviders
         /// <summary>
         /// Checks if a port exists on the machine.
         /// </summary>
-        /// <param name="pt">Port Number</param>
+        /// <param name="port">Port Number</param>
         /// <returns>True if Port exists.</returns>
-        public static bool CheckPort(int pt)
+        public static bool CheckPort(int port)
         { 
-            return CheckPort("COM"+pt);
+            return CheckPort("COM"+port);
         }
 
         /// <summary>
         /// Checks if a port exists on the machine.
         /// </summary>
-        /// <param name="pt">Port string</param>
+        /// <param name="portName">Port string</param>
         /// <returns>True if Port exists.</returns>
-        public static bool CheckPort(string pt)
+        public static bool CheckPort(string portName)
         {
-            string[] ptn = SerialPort.GetPortNames();
+            string[] portNames = SerialPort.GetPortNames();
 
-            foreach (string s in ptn)
+            foreach (string s in portNames)
             {
-                if (pt == s) return true;
+                if (portName == s) return true;
             }
             return false;
         }

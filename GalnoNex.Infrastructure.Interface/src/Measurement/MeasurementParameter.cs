@@ -210,33 +210,33 @@ namespace GalnoNex.Infrastructure.Interface.Measurement
         /// <summary>
         /// Leaves the current value null and the alarm state None.
         /// </summary>
-        public MeasurementParameter(ParameterType _type, string _name, string _format, string _units, double _scale, int decimals)
+        public MeasurementParameter(ParameterType type, string name, string format, string units, double scale, int decimals)
         {
-            Type = _type;
-            Name = _name;
-            Units = _units;
-            _originalUnits = _units;
-            Format = _format;            
-            Scale = _scale;
+            Type = type;
+            Name = name;
+            Units = units;
+            _originalUnits = units;
+            Format = format;            
+            Scale = scale;
             // The scale and units captured here are what RevertScale and RevertUnits restore.
-            _originalScale = _scale;
+            _originalScale = scale;
             _decimals = decimals;
             
             
         }
 
-        public MeasurementParameter(ParameterType _type, string _name, string _format, string _units, double _value, double _scale,int decimals)
+        public MeasurementParameter(ParameterType type, string name, string format, string units, double value, double scale,int decimals)
         {
-            Type = _type;
-            Name = _name;
-            Units = _units;
-            _originalUnits = _units;
-            Format = _format;
+            Type = type;
+            Name = name;
+            Units = units;
+            _originalUnits = units;
+            Format = format;
             // Set while no alarms exist, so nothing fires here. The value is stored already
             // formatted: 1.236 with "0.00" is kept as "1.24".
-            CurrentValue = _value.ToString(Format);
-            Scale = _scale;
-            _originalScale = _scale;
+            CurrentValue = value.ToString(Format);
+            Scale = scale;
+            _originalScale = scale;
             _decimals = decimals;
    }
         #endregion

@@ -10,10 +10,10 @@ namespace GalnoNex.Infrastructure.Interface.BusinessEntities.KeyedImage {
         public string key;
         public Image image;
 
-        public KeyedImage(string k, Image i)
+        public KeyedImage(string key, Image image)
         {
-            key = k;
-            image = i;
+            this.key = key;
+            this.image = image;
         }
     }
 }
