@@ -120,11 +120,11 @@ namespace GalnoNex.ScriptingModule
             return (List<IDevice>)this.WorkItem.RootWorkItem.State["Devices"];
         }
 
-        public IDevice FindDevice(string WI)
+        public IDevice FindDevice(string workItemIdentifier)
         {
             // Devices come from the root work item's shared state, keyed "Devices".
-            IDeviceList dl = new IDeviceList((List<IDevice>)this.WorkItem.RootWorkItem.State["Devices"]);
-            return dl.FindByWorkItemIdentifier(WI);
+            IDeviceList devices = new IDeviceList((List<IDevice>)this.WorkItem.RootWorkItem.State["Devices"]);
+            return devices.FindByWorkItemIdentifier(workItemIdentifier);
         }
 
         public List<KeyValuePair<string, string>> GetRegisteredObjects()

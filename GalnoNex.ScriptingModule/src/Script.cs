@@ -147,12 +147,12 @@ namespace GalnoNex.ScriptingModule
         private string FindCommand(ScriptCommand s)
         {
             // '@' becomes '_', matching the identifiers listed by GetRegisteredObjects.
-            string wi = s.TargetDeviceIdentifier.Replace('@','_')+".";
-            wi += s.MethodName + "(";
-            wi += s.ParameterString;
-            wi += ");";
+            string command = s.TargetDeviceIdentifier.Replace('@','_')+".";
+            command += s.MethodName + "(";
+            command += s.ParameterString;
+            command += ");";
 
-            return wi;
+            return command;
         }
     }
 }

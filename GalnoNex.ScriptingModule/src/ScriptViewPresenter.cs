@@ -17,8 +17,8 @@ namespace GalnoNex.ScriptingModule
     public class ScriptViewPresenter : Presenter<IScriptView>
     {
         private ScriptThread holder = new ScriptThread();
-        private CultureInfo c = new CultureInfo("en-us");
-        private Thread t;
+        private CultureInfo culture = new CultureInfo("en-us");
+        private Thread thread;
         private ScriptInfo Info = new ScriptInfo();
         public override void OnViewReady()
         {
@@ -39,7 +39,7 @@ namespace GalnoNex.ScriptingModule
                 try
                 {
                     // A fresh thread is created for every run; a Thread cannot be started twice.
-                    t = new Thread(new ThreadStart(holder.RunScript));
+                    thread = new Thread(new ThreadStart(holder.RunScript));
                     // Prepended so scripts can call Wait(ms). It sleeps in slices of at most 100
                     // ms and calls DoEvents between them, so Wait(250) sleeps 100, 100, then 50.
                     funcs = "function Wait(n){\r\n                    x = n;\r\n                    while(x > 0)\r\n                    {\r\n                        if(x<100){\r\n                            Sleep(x);\r\n                            x = 0;\r\n                        }\r\n                        else{\r\n                            Sleep(100);\r\n                            x = x - 100;\r\n                        }\r\n                        DoEvents();\r\n                    }\r\n                     }\r\n                    ";
@@ -73,8 +73,8 @@ namespace GalnoNex.ScriptingModule
                         s.AddObject("Log", sw);
                         holder.log = sw;
                     }
-                    List<IDevice> cond = (List<IDevice>)WorkItem.RootWorkItem.State["Devices"];
-                    foreach (IDevice item in cond)
+                    List<IDevice> devices = (List<IDevice>)WorkItem.RootWorkItem.State["Devices"];
+                    foreach (IDevice item in devices)
                     {
                         // A '@' in the identifier is replaced so the device name is usable inside
                         // the script, e.g. "Flow@1" becomes "Flow_1".
@@ -88,11 +88,11 @@ namespace GalnoNex.ScriptingModule
                     s.AddBuildInObject(typeof(System.Windows.Forms.Application));
                     // These fields must be set before Start, because the worker thread reads them
                     // as soon as it runs. Cancel is cleared so a run after a stop goes on.
-                    holder.s = s;
+                    holder.script = s;
                     holder.commands = funcs + toRun;
                     holder.exiting = false;
                     Info.Cancel = false;
-                    t.Start();
+                    thread.Start();
 
                 }
                 catch (Exception ex)
@@ -114,10 +114,10 @@ namespace GalnoNex.ScriptingModule
         }
 
 
-        public IDevice FindDevice(string WI)
+        public IDevice FindDevice(string workItemIdentifier)
         {
-            IDeviceList cond = new IDeviceList((List<IDevice>)WorkItem.RootWorkItem.State["Devices"]);
-            return cond.FindByWorkItemIdentifier(WI);
+            IDeviceList devices = new IDeviceList((List<IDevice>)WorkItem.RootWorkItem.State["Devices"]);
+            return devices.FindByWorkItemIdentifier(workItemIdentifier);
         }
 
         public void StopScript(ref RichTextBox output)
@@ -127,11 +127,11 @@ namespace GalnoNex.ScriptingModule
                 // Cancel is set before Abort so a script that checks Info.Cancel can end on its
                 // own.
                 Info.Cancel = true;
-                if (t != null && t.IsAlive)
+                if (thread != null && thread.IsAlive)
                 {
-                    t.Abort();
+                    thread.Abort();
                     // Polls once a second until the aborted thread has actually exited.
-                    while (t.IsAlive)
+                    while (thread.IsAlive)
                     {
                         output.AppendText("Waiting...\r\n");
                         Thread.Sleep(1000);
@@ -182,7 +182,7 @@ namespace GalnoNex.ScriptingModule
 
     public class ScriptThread
     {
-        public ScriptDotNet.Script s;
+        public ScriptDotNet.Script script;
         public String commands = "";
         public bool exiting = false;
         public StreamWriter log;
@@ -195,7 +195,7 @@ namespace GalnoNex.ScriptingModule
             StreamWriter runLog = log;
             try
             {
-                s.Execute();
+                script.Execute();
             }
             catch
             {
